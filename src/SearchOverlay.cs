@@ -31,6 +31,7 @@ namespace UCMSearch
         private GUIStyle _rightStyle;
         private Texture2D _white;
         private float _styleHeight = -1f;
+        private bool _drawFailed;
 
         protected abstract bool ComputeBox(out Rect rect);
         protected abstract string Hint { get; }
@@ -51,7 +52,7 @@ namespace UCMSearch
 
         protected void DrawOverlay()
         {
-            if (!BoxValid) return;
+            if (!BoxValid || _drawFailed) return;
             try
             {
                 EnsureResources();
@@ -116,6 +117,7 @@ namespace UCMSearch
                 // A broken draw would otherwise be thrown again on every OnGUI for the whole session.
                 Plugin.Log.LogError("[search] could not draw the search box: " + e.Message);
                 BoxValid = false;
+                _drawFailed = true;
             }
         }
 

@@ -221,20 +221,21 @@ namespace UCMSearch
             if (_filtered.Count == 0) _filtered.Add(NoMatchText);
 
             string previous = SelectedText();
+            if (previous == NoMatchText) previous = _lastSetBase;
 
             _dropdown.ClearOptions();
             _dropdown.AddOptions(_filtered);
 
-            // Keeps the current pick if it survives the filter; otherwise the first entry is
-            // selected.
+            // Keeps the current pick (the last real one while the placeholder shows) if it
+            // survives the filter; otherwise the first entry is selected.
             int idx = (previous != null) ? _filtered.IndexOf(previous) : -1;
             if (idx < 0) idx = 0;
             _dropdown.value = idx;
             _dropdown.RefreshShownValue();
             _lastSyncedValue = idx;
 
-            // The game's base is set even when the entry is the placeholder text.
-            SetCustomBase(_filtered[idx]);
+            // The placeholder is no model, so the game's base keeps its last real name.
+            if (_filtered[idx] != NoMatchText) SetCustomBase(_filtered[idx]);
 
             _lastApplied.Clear();
             // Must match what was just written, or the next SyncOptions would take the filtered

@@ -109,14 +109,19 @@ namespace UCMSearch.Tests
         }
 
         [Fact]
-        public void Type_NoMatchShowsThePlaceholderAndZero_AndEnterThenAppliesNothing()
+        public void Type_NoMatchShowsThePlaceholderAndZero_KeepsCustomBase_AndEnterThenAppliesNothing()
         {
             Plugin.CfgAutoApply.Value = true;
-            Host.Type("zzz");
+            Host.Type("ninja");
+            Host.Type(" zzz");
             Assert.Equal(new[] { "-- no match --" }, Shown);
-            Assert.Equal(new[] { "zzz", "0/8" }, GUI.Labels);
+            Assert.Equal(new[] { "ninja zzz", "0/8" }, GUI.Labels);
+            Assert.Equal("Ninja", Main.custombase);
             Host.Type("\n");
             Assert.Null(Ucm.applied);
+            Host.Type("\u001b");
+            Assert.Equal("Ninja", Shown[Ucm.dropdown.value]);
+            Assert.Equal("Ninja", Main.custombase);
         }
 
         [Fact]
